@@ -12,7 +12,7 @@ namespace CalleNo.Exceptions
         {
         }
 
-        public VelvatroApiException(string message, Exception inner)
+        public VelvatroApiException(string message, Exception? inner)
             : base(message, inner)
         {
         }

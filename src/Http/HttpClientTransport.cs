@@ -118,8 +118,7 @@ namespace CalleNo.Http
 
                 if (attempt >= _maxRetries)
                 {
-                    var message = "请求失败（已重试 " + attempt + " 次），" + failure;
-                    throw inner == null ? new VelvatroApiException(message) : new VelvatroApiException(message, inner);
+                    throw new VelvatroApiException("请求失败（已重试 " + attempt + " 次），" + failure, inner);
                 }
 
                 await Task.Delay(TimeSpan.FromMilliseconds(200 * (attempt + 1)), ct).ConfigureAwait(false);
