@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using CalleNo.Exceptions;
 using CalleNo.Http;
 
 namespace CalleNo
@@ -74,7 +75,7 @@ namespace CalleNo
             var t = (licence ?? string.Empty).Trim();
             if (string.IsNullOrEmpty(t))
             {
-                throw new Exceptions.VelvatroApiException("licence 不能为空");
+                throw new VelvatroApiException("licence 不能为空");
             }
 
             _licence = t;
@@ -96,7 +97,7 @@ namespace CalleNo
             var t = (licence ?? string.Empty).Trim();
             if (string.IsNullOrEmpty(t))
             {
-                throw new Exceptions.VelvatroApiException("licence 不能为空");
+                throw new VelvatroApiException("licence 不能为空");
             }
 
             _licence = t;
@@ -262,7 +263,7 @@ namespace CalleNo
             var ind = indicator.Trim().ToLowerInvariant();
             if (!Indicators.Contains(ind))
             {
-                throw new Exceptions.VelvatroApiException("indicator 须为 " + string.Join(",", Indicators) + "，收到: " + indicator);
+                throw new VelvatroApiException("indicator 须为 " + string.Join(",", Indicators) + "，收到: " + indicator);
             }
 
             // The indicator segment comes before the code here. The plain history path has no
@@ -330,7 +331,7 @@ namespace CalleNo
             }
             else
             {
-                throw new Exceptions.VelvatroApiException("stock_codes 须为 string 或 IEnumerable<string>");
+                throw new VelvatroApiException("stock_codes 须为 string 或 IEnumerable<string>");
             }
 
             // The codes go in the query string rather than the path. This path therefore has only
@@ -354,7 +355,7 @@ namespace CalleNo
             var ft = table.Trim().ToLowerInvariant();
             if (!FinancialTables.Contains(ft))
             {
-                throw new Exceptions.VelvatroApiException("table 须为 " + string.Join(",", FinancialTables) + "，收到: " + table);
+                throw new VelvatroApiException("table 须为 " + string.Join(",", FinancialTables) + "，收到: " + table);
             }
 
             return GetAsync(Lic("hsstock", "financial", ft, code), q, null, ct);
@@ -399,7 +400,7 @@ namespace CalleNo
             var s = slug.Trim().ToLowerInvariant();
             if (!HscpSlugs.Contains(s))
             {
-                throw new Exceptions.VelvatroApiException("slug 须为 " + string.Join(",", HscpSlugs) + "，收到: " + slug);
+                throw new VelvatroApiException("slug 须为 " + string.Join(",", HscpSlugs) + "，收到: " + slug);
             }
 
             return GetAsync(Lic("hscp", s, code), null, null, ct);
@@ -446,7 +447,7 @@ namespace CalleNo
             var p = pool.Trim().ToLowerInvariant();
             if (!PoolTypes.Contains(p))
             {
-                throw new Exceptions.VelvatroApiException("pool 须为 " + string.Join(",", PoolTypes) + "，收到: " + pool);
+                throw new VelvatroApiException("pool 须为 " + string.Join(",", PoolTypes) + "，收到: " + pool);
             }
 
             return GetAsync(Lic("hslt", p, date), null, null, ct);
@@ -503,7 +504,7 @@ namespace CalleNo
             var ind = indicator.Trim().ToLowerInvariant();
             if (!Indicators.Contains(ind))
             {
-                throw new Exceptions.VelvatroApiException("indicator 须为 " + string.Join(",", Indicators) + "，收到: " + indicator);
+                throw new VelvatroApiException("indicator 须为 " + string.Join(",", Indicators) + "，收到: " + indicator);
             }
 
             return GetAsync(Lic("hsindex", "history", ind, code, PeriodOr(period)), q, null, ct);
@@ -554,7 +555,7 @@ namespace CalleNo
             var ft = table.Trim().ToLowerInvariant();
             if (!FinancialTables.Contains(ft))
             {
-                throw new Exceptions.VelvatroApiException("table 须为 " + string.Join(",", FinancialTables) + "，收到: " + table);
+                throw new VelvatroApiException("table 须为 " + string.Join(",", FinancialTables) + "，收到: " + table);
             }
 
             return GetAsync(Lic("bj", "financial", ft, code), q, null, ct);
