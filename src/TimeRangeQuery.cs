@@ -5,8 +5,8 @@ namespace CalleNo
         /// <summary>
         /// Start and end are kept as strings; their format is unchecked here.
         /// </summary>
-        public string St { get; set; }
-        public string Et { get; set; }
+        public string? St { get; set; }
+        public string? Et { get; set; }
         /// <summary>
         /// Nullable, so a query can carry no record limit at all.
         /// </summary>

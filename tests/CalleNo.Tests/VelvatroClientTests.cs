@@ -302,7 +302,7 @@ namespace CalleNo.Tests
         public async Task EmptySegmentsAreDroppedAndSlashStaysInsideItsSegment()
         {
             await Sent(_client.StockPoolAsync("dtgc", null!), "hslt/dtgc");
-            await Sent(_client.StockHistoryAsync("", q: new TimeRangeQuery { St = "", Et = null! }), "hsstock/history/d/n");
+            await Sent(_client.StockHistoryAsync("", q: new TimeRangeQuery { St = "", Et = null }), "hsstock/history/d/n");
 
             var json = await _client.SectorDetailAsync("a/b c");
 
