@@ -142,7 +142,7 @@ namespace CalleNo
         /// <code>
         /// var codes = new[] { "sh600000", "sz000002" };
         /// var list = await client.MapAsync(
-        ///     async code => (object?)await client.StockHistoryAsync((string)code, ct: default).ConfigureAwait(false),
+        ///     code => client.StockHistoryAsync((string)code!),
         ///     codes, maxWorkers: 4).ConfigureAwait(false);
         /// </code>
         /// </example>
@@ -324,8 +324,8 @@ namespace CalleNo
             }
             else if (stockCodes is IEnumerable<string> e)
             {
-                // Each code is trimmed and blanks are dropped before joining. For example, ["
-                // sh600000", "", "sz000002"] becomes "sh600000,sz000002". If every entry is blank,
+                // Each code is trimmed and blanks are dropped before joining. For example,
+                // [" sh600000", "", "sz000002"] becomes "sh600000,sz000002". If every entry is blank,
                 // an empty stock_codes value is still sent.
                 commaJoined = string.Join(",", e.Select(x => x.Trim()).Where(x => x.Length > 0));
             }
@@ -785,8 +785,8 @@ namespace CalleNo
             => GetAsync(Lic("js", "other", "zcbd", yyyy_j), null, null, ct);
 
         /// <summary>
-        /// Unlike the other Fundc*Other methods, this one has a fixed trailing segment and takes no
-        /// argument.
+        /// Unlike the other FundcOther*Async methods, this one has a fixed trailing segment and takes
+        /// no argument.
         /// </summary>
         public Task<object> FundcOtherDxjgAsync(CancellationToken ct = default)
             => GetAsync(Lic("js", "other", "dxjg", "yh"), null, null, ct);
@@ -911,8 +911,8 @@ namespace CalleNo
             => GetAsync(Lic("factor", "percentile", factor_id, code), null, null, ct);
 
         /// <summary>
-        /// Only null and "" fall back to "d". Whitespace or any other value is sent unchanged, so "
-        /// " becomes its own escaped segment.
+        /// Only null and "" fall back to "d". Whitespace or any other value is sent unchanged, so
+        /// " " becomes its own escaped segment.
         /// </summary>
         private static string PeriodOr(string? period)
         {
