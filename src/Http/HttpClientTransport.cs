@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Text.Json;
 using System.Threading;
@@ -100,7 +101,7 @@ namespace CalleNo.Http
 
                     failure = "HTTP " + status + "：" + Head(body);
                     // Only 429 and 5xx may pass; any other status is final.
-                    if (status != 429 && status < 500)
+                    if (response.StatusCode != HttpStatusCode.TooManyRequests && status < 500)
                     {
                         throw new VelvatroApiException("请求失败，" + failure);
                     }

@@ -45,6 +45,7 @@ namespace CalleNo.Tests
         [InlineData(HttpStatusCode.NotFound, "missing", 1, "404")]
         [InlineData(HttpStatusCode.OK, "not json", 1, "JSON")]
         [InlineData(HttpStatusCode.ServiceUnavailable, "busy", 3, "503")]
+        [InlineData(HttpStatusCode.TooManyRequests, "slow down", 3, "429")]
         public async Task FinalFailureThrowsAfterAllowedRetries(HttpStatusCode status, string body, int calls, string inMessage)
         {
             var handler = new ScriptedHandler((status, body));
